@@ -139,5 +139,103 @@ public class SetupAspNetTests : ISetupAspNetUI, IDisposable
 		Assert.Equal("0", Query("SELECT COUNT(*) FROM SYSUSER WHERE user_name = ?", "x" + owner));
 		setup.CloseConnection();
 	}
+
+	[Fact]
+	public void InstallAddsCommonThenTheFeaturesAtVersionOne()
+	{
+		Assert.True(Run("Membership,RoleManager"));
+		Assert.Equal("aspnet_Applications,aspnet_Membership,aspnet_Roles,aspnet_SchemaVersions,aspnet_Users,aspnet_UsersInRoles", Tables());
+		Assert.Equal("27", ProcedureCount());
+		Assert.Equal("common:1,membership:1,role manager:1", Versions());
+	}
+
+	[Fact]
+	public void RemoveDropsTheFeatureAndTheLastOneTakesCommon()
+	{
+		Run("Membership,RoleManager");
+		Assert.True(Run("", "RoleManager"));
+		Assert.Equal("aspnet_Applications,aspnet_Membership,aspnet_SchemaVersions,aspnet_Users", Tables());
+		Assert.Equal("19", ProcedureCount());
+		Assert.Equal("common:1,membership:1", Versions());
+
+		Assert.True(Run("", "Membership"));
+		Assert.Equal("", Tables());
+		Assert.Equal("0", ProcedureCount());
+	}
+
+	[Fact]
+	public void DecliningRemovalChangesNothingAndAddsNothing()
+	{
+		Run("Membership");
+		answer = false;
+		Assert.False(Run("Profile", "Membership"));
+		Assert.Equal("aspnet_Applications,aspnet_Membership,aspnet_SchemaVersions,aspnet_Users", Tables());
+		Assert.Equal("common:1,membership:1", Versions());
+	}
+
+	[Fact]
+	public void ReinstallKeepsTheRowsUnlessDataIsNotPreserved()
+	{
+		Run("Membership");
+		Call("aspnet_Membership_CreateUser", "a1", "u1", "bob", "pw", "salt", 1, "bob@example.com", "q", "a", true);
+		string user = "SELECT UserName FROM \"{0}\".aspnet_Users u JOIN \"{0}\".aspnet_Membership m ON u.UserId = m.UserId";
+
+		Assert.True(Run("Membership"));
+		Assert.Contains("Backing up Common data", output.ToString());
+		Assert.Contains("Restoring Membership data", output.ToString());
+		Assert.Equal("bob", Query(user));
+		Assert.DoesNotContain("_temp_", Tables());
+
+		Assert.True(Run("Membership", "", false));
+		Assert.Equal("", Query(user));
+	}
+
+	[Fact]
+	public void InstallDropsTempTablesLeftByAnInterruptedRun()
+	{
+		Query("CREATE TABLE \"{0}\".\"_temp_aspnet_Roles\" (RoleId CHAR(36))");
+		Assert.True(Run("RoleManager"));
+		Assert.Equal("aspnet_Applications,aspnet_Roles,aspnet_SchemaVersions,aspnet_Users,aspnet_UsersInRoles", Tables());
+	}
+
+	[Fact]
+	public void EachFeaturesProceduresStoreAndReadBack()
+	{
+		Assert.True(Run("Membership,RoleManager,Profile,Personalization,HealthMonitoring"));
+		Assert.Equal("a1", Call("aspnet_Applications_CreateApplication", "app", "a1"));
+		Assert.Equal("a1", Call("aspnet_Applications_CreateApplication", "app", "a2"));
+		Call("aspnet_Membership_CreateUser", "a1", "u1", "bob", "pw", "salt", 1, "bob@example.com", "q", "a", true);
+		Assert.Equal("bob", Call("aspnet_Membership_GetUserByName", "a1", "bob"));
+		Call("aspnet_Roles_CreateRole", "a1", "r1", "admin");
+		Call("aspnet_UsersInRoles_AddUserToRole", "a1", "bob", "admin");
+		Assert.Equal("1", Call("aspnet_UsersInRoles_IsUserInRole", "a1", "bob", "admin"));
+		Call("aspnet_Profile_SetProperties", "u1", "Color:S:0:4:", "blue");
+		Assert.Equal("Color:S:0:4:", Call("aspnet_Profile_GetProperties", "u1"));
+		Assert.Equal("p1", Call("aspnet_Paths_CreatePath", "a1", "~/home", "p1"));
+		Call("aspnet_Personalization_SetPageSettings", "p1", "u1", "mine");
+		Call("aspnet_Personalization_SetPageSettings", "p1", null, "shared");
+		Assert.Equal("mine", Call("aspnet_Personalization_GetPageSettings", "p1", "u1"));
+		Assert.Equal("shared", Call("aspnet_Personalization_GetPageSettings", "p1", null));
+		Call("aspnet_WebEvent_LogEvent", "e1", DateTime.Now, "type", 100, "started", "details");
+		Assert.Equal("started", Query("SELECT \"Message\" FROM \"{0}\".aspnet_WebEvent_Events"));
+	}
+
+	[Fact]
+	public void ConsoleStartParsesAnyCaseAsksOnStandardInputAndExitsOneOnRefusal()
+	{
+		StringWriter text = new StringWriter();
+		Console.SetOut(text);
+		Console.SetIn(new StringReader("YES\n"));
+		Assert.Equal(0, Program.Main(new string[] { "-c", CONNECTION, "-u", owner, "-a", "membership,roleMANAGER" }));
+		Assert.Equal(0, Program.Main(new string[] { "-c", CONNECTION, "-u", owner, "-r", "rolemanager" }));
+		// End of input answers no.
+		Assert.Equal(1, Program.Main(new string[] { "-c", CONNECTION, "-u", owner, "-r", "membership" }));
+		Assert.Equal("common:1,membership:1", Versions());
+
+		Assert.Equal(1, Program.Main(new string[] { "-c", CONNECTION, "-u", "nobody" }));
+		Assert.Contains("The database user 'nobody' does not exist", text.ToString());
+		Assert.Equal(1, Program.Main(new string[] { "-c" }));
+		Assert.Contains("Usage: SetupAspNet", text.ToString());
+	}
 }
 }

@@ -1,0 +1,10 @@
+CREATE TABLE "{0}"."_temp_aspnet_Applications" (ApplicationId CHAR(36), ApplicationName VARCHAR(256));
+CREATE TABLE "{0}"."_temp_aspnet_Users" (UserId CHAR(36), ApplicationId CHAR(36), UserName VARCHAR(256), IsAnonymous BIT, LastActivityDate DATETIME);
+CREATE TABLE "{0}"."_temp_aspnet_Membership" (UserId CHAR(36), Password VARCHAR(128), PasswordFormat INTEGER, PasswordSalt VARCHAR(128), Email VARCHAR(256), PasswordQuestion VARCHAR(256), PasswordAnswer VARCHAR(128), IsApproved BIT, IsLockedOut BIT, CreateDate DATETIME, LastLoginDate DATETIME, LastPasswordChangedDate DATETIME, FailedPasswordAttemptCount INTEGER, "Comment" LONG VARCHAR);
+CREATE TABLE "{0}"."_temp_aspnet_Roles" (RoleId CHAR(36), ApplicationId CHAR(36), RoleName VARCHAR(256));
+CREATE TABLE "{0}"."_temp_aspnet_UsersInRoles" (UserId CHAR(36), RoleId CHAR(36));
+CREATE TABLE "{0}"."_temp_aspnet_Profile" (UserId CHAR(36), PropertyNames LONG VARCHAR, PropertyValuesString LONG VARCHAR, LastUpdatedDate DATETIME);
+CREATE TABLE "{0}"."_temp_aspnet_Paths" (PathId CHAR(36), ApplicationId CHAR(36), Path VARCHAR(256));
+CREATE TABLE "{0}"."_temp_aspnet_PersonalizationPerUser" (PathId CHAR(36), UserId CHAR(36), PageSettings LONG VARCHAR, LastUpdatedDate DATETIME);
+CREATE TABLE "{0}"."_temp_aspnet_PersonalizationAllUsers" (PathId CHAR(36), PageSettings LONG VARCHAR, LastUpdatedDate DATETIME);
+CREATE TABLE "{0}"."_temp_aspnet_WebEvent_Events" (EventId CHAR(32), EventTime DATETIME, EventType VARCHAR(256), EventCode INTEGER, "Message" VARCHAR(1024), Details LONG VARCHAR);
