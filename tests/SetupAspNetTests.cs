@@ -30,17 +30,17 @@ public class SetupAspNetTests : ISetupAspNetUI, IDisposable
 		connection.Close();
 	}
 
-	public void WriteLine(string line)
+	void ISetupAspNetUI.WriteLine(string line)
 	{
 		output.AppendLine(line);
 	}
 
-	public void WriteLine(string format, params object[] args)
+	void ISetupAspNetUI.WriteLine(string format, params object[] args)
 	{
 		output.AppendLine(string.Format(format, args));
 	}
 
-	public bool AskYesNoQuestion(string question)
+	bool ISetupAspNetUI.AskYesNoQuestion(string question)
 	{
 		return answer;
 	}
