@@ -110,7 +110,7 @@ public class SetupAspNetTests : ISetupAspNetUI, IDisposable
 	}
 
 	[Fact]
-	public void RegisterFeatureModificationRefusesCommonABothWaysFeatureAndUnknownActions()
+	public void RegisterFeatureModificationRefusesCommonAFeatureBothAddedAndRemovedAndUnknownActions()
 	{
 		SetupAspNet setup = new SetupAspNet(this);
 		Assert.Throws<Exception>(() => setup.RegisterFeatureModification(Feature.Common, 'A'));
