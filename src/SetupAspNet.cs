@@ -172,6 +172,7 @@ internal class SetupAspNet
 		//
 		if (featuresToAdd.Count > 0)
 		{
+			bool completed = false;
 			try
 			{
 				//
@@ -243,11 +244,12 @@ internal class SetupAspNet
 		
 					ui.WriteLine("");
 				}
+				completed = true;
 			}
 			finally
 			{
-				// Runs even if an install step throws, so the _temp_ copies never outlive the run.
-				if (preserveData)
+				// After a failed step the _temp_ copies are kept, as they may hold the only copy of the data.
+				if (preserveData && completed)
 				{
 					DropTempTables();
 				}
@@ -548,6 +550,8 @@ internal class SetupAspNet
 				ui.WriteLine("  ERROR: Failed to {0} data in table '{1}': "+
 						"old and new table schemas do not match."
 						, backup ? "backup" : "restore", table);
+				// Stops the run, so no table is dropped or left empty after a failed copy.
+				throw;
 			}
 		}
 		else if (warnIfTableDNE)

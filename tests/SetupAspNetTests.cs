@@ -186,6 +186,11 @@ public class SetupAspNetTests : ISetupAspNetUI, IDisposable
 		Assert.Equal("bob", Query(user));
 		Assert.DoesNotContain("_temp_", Tables());
 
+		// A table whose columns differ from its backup copy stops the run before it is dropped.
+		Query("ALTER TABLE \"{0}\".aspnet_Membership ADD Extra INT");
+		Assert.Throws<SAException>(() => Run("Membership"));
+		Assert.Equal("bob", Query(user));
+
 		Assert.True(Run("Membership", "", false));
 		Assert.Equal("", Query(user));
 	}
