@@ -462,7 +462,7 @@ internal class SetupAspNet
 	{
 		// Only tables created by the owner count; same-named tables of other users are ignored.
 		cmd.CommandText = string.Format("SELECT t.table_name FROM SYSTAB t, SYSUSER u " +
-			                            "WHERE t.table_name = '{1}' AND t.creator = u.user_id AND u.user_name = '{0}"+"'", owner, table);
+			                            "WHERE t.table_name = '{1}' AND t.creator = u.user_id AND u.user_name = '{0}'", owner, table);
 		
 		SADataReader reader = null;
 		try
@@ -484,7 +484,7 @@ internal class SetupAspNet
 		cmd.CommandText = string.Format("IF (EXISTS( SELECT t.table_name "
 										+"FROM SYSTAB t, SYSUSER u "
 										+"WHERE t.table_name = '{1}' "
-										+"AND t.creator = u.user_id AND u.user_name = '{0}"+"' )) "
+										+"AND t.creator = u.user_id AND u.user_name = '{0}' )) "
 										+"THEN DROP TABLE \"{0}\".\"{1}\" END IF",
 										owner, tableName);
 		cmd.ExecuteNonQuery();
@@ -495,7 +495,7 @@ internal class SetupAspNet
 		cmd.CommandText = string.Format("IF (EXISTS( SELECT p.proc_name "
 		                                +"FROM SYSPROCEDURE p, SYSUSER u "
 		                                +"WHERE p.proc_name = '{1}' "
-		                                +"AND p.creator = u.user_id AND u.user_name = '{0}"+"' ))"
+		                                +"AND p.creator = u.user_id AND u.user_name = '{0}' ))"
 		                                +" THEN DROP PROCEDURE \"{0}\".\"{1}\" END IF",
 		                                owner, procedureName);
 		cmd.ExecuteNonQuery();
