@@ -229,17 +229,17 @@ internal class SetupAspNet
 				// install the other features
 				foreach (Feature feature in featuresToAdd)
 				{
-					// True when this feature was installed before. Missing-table warnings during
-					// backup and restore are shown only then.
-					bool commonPreviouslyInstalled = installedFeatures[(int)feature] != "0";
+					// Missing-table warnings during backup and restore are shown only when the
+					// feature was installed before.
+					bool featurePreviouslyInstalled = installedFeatures[(int)feature] != "0";
 					
 					// Order matters: the data is copied out before the drop and copied back only
 					// after the new tables exist.
-					BackupRestoreFeatureData(feature, true, commonPreviouslyInstalled);
+					BackupRestoreFeatureData(feature, true, featurePreviouslyInstalled);
 					RemoveFeature(feature);
 					
 					AddFeature(feature);
-					BackupRestoreFeatureData(feature, false, commonPreviouslyInstalled);
+					BackupRestoreFeatureData(feature, false, featurePreviouslyInstalled);
 					installedFeatures[(int)feature] = "1";
 		
 					ui.WriteLine("");
