@@ -214,14 +214,14 @@ internal class SetupAspNet
 				
 				if (needsCommon)
 				{
-					bool commonPreviouslyInstalled = installedFeatures[0] != "0";
+					bool commonPreviouslyInstalled = installedFeatures[(int)Feature.Common] != "0";
 				
 					BackupRestoreFeatureData(Feature.Common, true, commonPreviouslyInstalled);
 					RemoveFeature(Feature.Common);
 					
 					AddFeature(Feature.Common);
 					BackupRestoreFeatureData(Feature.Common, false, commonPreviouslyInstalled);
-					installedFeatures[0] = "1";
+					installedFeatures[(int)Feature.Common] = VERSION;
 					
 					ui.WriteLine("");
 				}
@@ -240,7 +240,7 @@ internal class SetupAspNet
 					
 					AddFeature(feature);
 					BackupRestoreFeatureData(feature, false, featurePreviouslyInstalled);
-					installedFeatures[(int)feature] = "1";
+					installedFeatures[(int)feature] = VERSION;
 		
 					ui.WriteLine("");
 				}
@@ -512,8 +512,8 @@ internal class SetupAspNet
 			// AddFeatureVersionEntry, so restoring them would add a second row per feature.
 			if (feature == Feature.Common)
 			{
-				BackupRestoreTable(FEATURE_TABLES[0][1], backup, reportBackupRestore);
-				BackupRestoreTable(FEATURE_TABLES[0][2], backup, reportBackupRestore);
+				BackupRestoreTable(FEATURE_TABLES[(int)Feature.Common][1], backup, reportBackupRestore);
+				BackupRestoreTable(FEATURE_TABLES[(int)Feature.Common][2], backup, reportBackupRestore);
 			}
 			else
 			{
