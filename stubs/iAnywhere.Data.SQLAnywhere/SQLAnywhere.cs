@@ -13,7 +13,7 @@ namespace iAnywhere.Data.SQLAnywhere
 public class SAException : Exception
 {
 	internal SAException(MySqlException e)
-		: base(e.ErrorCode == MySqlErrorCode.TableExists ? "Item" + e.Message.Substring("Table".Length) : e.Message, e)
+		: base(e.ErrorCode == MySqlErrorCode.TableExists ? "Item" + e.Message.Substring("Table".Length) : e.Message)
 	{
 	}
 }
